@@ -39,6 +39,7 @@ namespace JalviRio.ZalveRex.Rotator.Client
         /// <summary>
         /// Null until the device has reported it.
         /// </summary>
+        [XmlIgnore]
         public string Version { get; private set; }
         public bool IsRotating { get { return Rotators.Any(it => it.IsRotating); } }
         public bool IsRotatingCW { get { return Rotators.Any(it => it.Moving == 1); } }

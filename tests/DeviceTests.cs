@@ -8,7 +8,7 @@ using ControllerStandIn;
 using JalviRio.ZalveRex.Rotator.Client;
 using Xunit;
 
-namespace JalviRio.ZalveRex.Rotator.Tests
+namespace RotatorGeniusDesktop.Tests
 {
     public class DeviceTests : IDisposable
     {
@@ -91,7 +91,7 @@ namespace JalviRio.ZalveRex.Rotator.Tests
             var rotator = device.Rotators[0];
             int updates = 0;
             device.OnConfigurationUpdate += (sender, e) => updates++;
-            device.Configure(1, new Client.Rotator { Name = "A name longer than twelve", Limit_CW = 180, Limit_CCW = 10, Offset = -15 });
+            device.Configure(1, new Rotator { Name = "A name longer than twelve", Limit_CW = 180, Limit_CCW = 10, Offset = -15 });
             StandIn.Until(() => updates == 1);
             Assert.Same(rotator, device.Rotators[0]);
             Assert.Equal("A name longe", rotator.Name);
@@ -166,7 +166,7 @@ namespace JalviRio.ZalveRex.Rotator.Tests
         {
             controller.Rotators[1].Azimuth = 999;
             device = StandIn.Connect(controller);
-            device.Configure(1, new Client.Rotator { Name = "Limited", Limit_CW = 180, Limit_CCW = 10 });
+            device.Configure(1, new Rotator { Name = "Limited", Limit_CW = 180, Limit_CCW = 10 });
             StandIn.Until(() => device.Rotators[0].Limited);
             device.GoTo(0, 90);
             device.GoTo(1, 0);
@@ -187,7 +187,7 @@ namespace JalviRio.ZalveRex.Rotator.Tests
         [InlineData(0, 359, new[] { 0, 359 }, new[] { -1, 360, 999 })]
         public void CanRotateOnlyWithinTheSweep(int ccw, int cw, int[] inside, int[] outside)
         {
-            var rotator = new Client.Rotator { Limit_CCW = ccw, Limit_CW = cw };
+            var rotator = new Rotator { Limit_CCW = ccw, Limit_CW = cw };
             Assert.All(inside, it => Assert.True(rotator.CanRotate(it)));
             Assert.All(outside, it => Assert.False(rotator.CanRotate(it)));
         }

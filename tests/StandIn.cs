@@ -4,7 +4,7 @@ using System.Threading;
 using ControllerStandIn;
 using JalviRio.ZalveRex.Rotator.Client;
 
-namespace JalviRio.ZalveRex.Rotator.Tests
+namespace RotatorGeniusDesktop.Tests
 {
     /// <summary>
     /// Starts the controller stand-in in-process on a free port and waits on what it does.
