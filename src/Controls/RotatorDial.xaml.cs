@@ -273,6 +273,7 @@ namespace JalviRio.ZalveRex.Rotator.Controls
             // Shift with a right-click puts the built-in picture back on every dial.
             if (Keyboard.IsKeyDown(Key.LeftShift))
             {
+                Device.BackgroundImage = null;
                 foreach (var rotator in Device.Rotators)
                     ((RotatorDial)rotator.Dial).backImage.ImageSource = new BitmapImage(new Uri(@"pack://application:,,,/RotatorGeniusDesktop;component/Resources/image_world.png"));
                 Configuration.Current.Save();
