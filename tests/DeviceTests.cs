@@ -119,7 +119,7 @@ namespace RotatorGeniusDesktop.Tests
         }
 
         [Fact]
-        public void RefusedConnectionRaisesAnErrorAndIsRetried()
+        public void RefusedOrDroppedConnectionRaisesAnErrorAndIsRetried()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -137,6 +137,9 @@ namespace RotatorGeniusDesktop.Tests
             try
             {
                 StandIn.Until(() => statuses > 0);
+                int before = errors.Count;
+                late.Stop();
+                StandIn.Until(() => errors.Count > before);
             }
             finally
             {

@@ -98,6 +98,13 @@ namespace RotatorGeniusDesktop.Tests
                         list.SelectedItem = list.Items.Cast<frmDiscover.DiscoveredDevice>().FirstOrDefault(it => it.EndPoint.Port == controller.Port);
                         return list.SelectedItem != null;
                     });
+                    // The stand-in announces once a second; the list keeps one entry for it.
+                    for (int i = 0; i < 60; i++)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(20);
+                    }
+                    Assert.Single(list.Items.Cast<frmDiscover.DiscoveredDevice>(), it => it.EndPoint.Port == controller.Port);
                     Find<Button>(discover, "btnOK").PerformClick();
                     Assert.Equal(DialogResult.OK, discover.DialogResult);
                     Assert.Equal("127.0.0.1:" + controller.Port, discover.Device.EndPoint.ToString());
