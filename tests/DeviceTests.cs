@@ -71,7 +71,7 @@ namespace RotatorGeniusDesktop.Tests
             device = StandIn.Connect(controller);
             var rotator = device.Rotators[0];
             device.GoCW(0);
-            StandIn.Until(() => rotator.Azimuth > 20 && device.IsRotatingCW);
+            StandIn.Until(() => rotator.Azimuth > 60 && device.IsRotatingCW);
             device.Stop();
             StandIn.Until(() => !device.IsRotating);
             int stopped = rotator.Azimuth;
