@@ -94,14 +94,14 @@ namespace JalviRio.ZalveRex.Rotator
         private ThumbButtonInfo ButtonCCW { get; set; }
 
         /// <summary>
-        /// Buttons are added left to right as CCW, Stop, CW, and they act on App.Device using the
-        /// selected tab index.
+        /// Buttons are added left to right as CCW, Stop, CW, and they act on App.Device for the
+        /// selected tab's rotator.
         /// </summary>
         private void InitializeTaskbar()
         {
             TaskbarItemInfo = new TaskbarItemInfo();
             ButtonCCW = new ThumbButtonInfo();
-            ButtonCCW.Click += (ss, ee) => App.Device.GoCCW(rotatorTabs.SelectedIndex);
+            ButtonCCW.Click += (ss, ee) => App.Device.GoCCW(App.Device.Rotators.IndexOf(CurrentRotator?.Rotator));
             var bi = new BitmapImage();
             bi.BeginInit();
             bi.UriSource = new Uri("pack://application:,,,/RotatorGeniusDesktop;component/Resources/icon_CCW.png");
@@ -117,7 +117,7 @@ namespace JalviRio.ZalveRex.Rotator
             ButtonStop.ImageSource = bi;
             TaskbarItemInfo.ThumbButtonInfos.Add(ButtonStop);
             ButtonCW = new ThumbButtonInfo();
-            ButtonCW.Click += (ss, ee) => App.Device.GoCW(rotatorTabs.SelectedIndex);
+            ButtonCW.Click += (ss, ee) => App.Device.GoCW(App.Device.Rotators.IndexOf(CurrentRotator?.Rotator));
             bi = new BitmapImage();
             bi.BeginInit();
             bi.UriSource = new Uri("pack://application:,,,/RotatorGeniusDesktop;component/Resources/icon_CW.png");

@@ -148,7 +148,7 @@ namespace JalviRio.ZalveRex.Rotator.Controls
         {
             var currentPreset = new Preset
             {
-                Azimuth = Parent.CurrentDevice.Rotators[Parent.rotatorTabs.SelectedIndex].Azimuth.ToString()
+                Azimuth = Parent.CurrentRotator.Rotator.Azimuth.ToString()
             };
             var edit = new PresetAddEdit(currentPreset);
             if (edit.ShowDialog() == true)
