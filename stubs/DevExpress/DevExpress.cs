@@ -50,7 +50,14 @@ namespace DevExpress.Xpf.Gauges
     public class ArcScaleNeedle : FrameworkElement
     {
         public double Value { get; set; }
-        public bool Visible { get; set; } = true;
+        public static readonly DependencyProperty VisibleProperty =
+            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(ArcScaleMarker), new PropertyMetadata(true));
+
+        public bool Visible
+        {
+            get { return (bool)GetValue(VisibleProperty); }
+            set { SetValue(VisibleProperty, value); }
+        }
     }
 
     public class ValueChangedEventArgs : EventArgs
