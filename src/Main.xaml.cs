@@ -196,8 +196,8 @@ namespace JalviRio.ZalveRex.Rotator
 		private void Button_Recovery(object sender, RoutedEventArgs e)
 		{
 			// No is the default answer, so pressing Enter does not start recovery.
-			if (MessageBox.Show("Firmware recovery should be used ONLY when your device becomes unresponsive and when entered bootloader manually.\n\nFirmware recovery will try to contact Rotator Genius via IP address 192.168.1.250 so please make sure your PC is in the same LAN subnet before roceeding.\n\nAre you sure you want to proceed?", "Firmware recovery", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.Yes)
-				new frmUpgrade(new Client.Device() { Address = "192.168.1.250", Port = 9006 }).ShowDialog();
+			if (MessageBox.Show("Firmware recovery should be used ONLY when your device becomes unresponsive and when entered bootloader manually.\n\nFirmware recovery will try to contact Rotator Genius via IP address " + Properties.Settings.Default.RecoveryAddress + " so please make sure your PC is in the same LAN subnet before roceeding.\n\nAre you sure you want to proceed?", "Firmware recovery", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.Yes)
+				new frmUpgrade(new Client.Device() { Address = Properties.Settings.Default.RecoveryAddress, Port = 9006 }).ShowDialog();
 		}
 	}
 }

@@ -12,5 +12,14 @@ namespace JalviRio.ZalveRex.Rotator.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("192.168.1.250")]
+        public string RecoveryAddress {
+            get {
+                return ((string)(this["RecoveryAddress"]));
+            }
+        }
     }
 }
