@@ -95,8 +95,7 @@ namespace JalviRio.ZalveRex.Rotator
                         if( bfour ||
                             (!bfour && txt.Name.EndsWith( "4" ) ) ) {
                             int b = az;
-                            // A failed parse yields 0, not the tag value.
-                            int.TryParse( txt.Text, out b );
+                            if( !int.TryParse( txt.Text, out b ) ) b = az;
                             b -= az;
 
                             // The reverse of the display rule for north: text 355 gives b = -5 and
@@ -141,7 +140,7 @@ namespace JalviRio.ZalveRex.Rotator
             TextBox txt = (TextBox)sender;
             int az = int.Parse( (string)txt.Tag );
             int newaz = az;
-            int.TryParse( txt.Text, out newaz );
+            if( !int.TryParse( txt.Text, out newaz ) ) newaz = az;
 
             // Around north, values above 180 or below 0 are measured from 360. Typing -10 becomes
             // 350, a shift of -10.
