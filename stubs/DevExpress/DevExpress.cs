@@ -50,14 +50,7 @@ namespace DevExpress.Xpf.Gauges
     public class ArcScaleNeedle : FrameworkElement
     {
         public double Value { get; set; }
-        public static readonly DependencyProperty VisibleProperty =
-            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(ArcScaleMarker), new PropertyMetadata(true));
-
-        public bool Visible
-        {
-            get { return (bool)GetValue(VisibleProperty); }
-            set { SetValue(VisibleProperty, value); }
-        }
+        public bool Visible { get; set; } = true;
     }
 
     public class ValueChangedEventArgs : EventArgs
@@ -74,7 +67,14 @@ namespace DevExpress.Xpf.Gauges
 
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
-        public bool Visible { get; set; } = true;
+        public static readonly DependencyProperty VisibleProperty =
+            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(ArcScaleMarker), new PropertyMetadata(true));
+
+        public bool Visible
+        {
+            get { return (bool)GetValue(VisibleProperty); }
+            set { SetValue(VisibleProperty, value); }
+        }
 
         public double Value
         {
