@@ -199,18 +199,16 @@ namespace JalviRio.ZalveRex.Rotator
         private void cmbPositions_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
             int i = cmbPositions.SelectedIndex;
-            if( chkActive.IsChecked == true ) {
-                foreach( TextBox txt in this.correctionGrid.Children.OfType<TextBox>() ) {
-                    // Re-clamps each box with the new CMAX, because the selection has already
-                    // changed.
-                    TextBox_LostFocus( txt, new RoutedEventArgs() );
-                    txt.Visibility = i == 1 || (i == 0 && txt.Name.EndsWith("4") )? Visibility.Visible : Visibility.Hidden;
-                    // A hidden box left at 0 is reset to its tag, so it means no shift if shown
-                    // later.
-                    if( txt.Visibility == Visibility.Hidden && txt.Text == "0" ) {
-                        int az = int.Parse( (string)txt.Tag );
-                        txt.Text = az.ToString();
-                    }
+            foreach( TextBox txt in this.correctionGrid.Children.OfType<TextBox>() ) {
+                // Re-clamps each box with the new CMAX, because the selection has already
+                // changed.
+                TextBox_LostFocus( txt, new RoutedEventArgs() );
+                txt.Visibility = i == 1 || (i == 0 && txt.Name.EndsWith("4") )? Visibility.Visible : Visibility.Hidden;
+                // A hidden box left at 0 is reset to its tag, so it means no shift if shown
+                // later.
+                if( txt.Visibility == Visibility.Hidden && txt.Text == "0" ) {
+                    int az = int.Parse( (string)txt.Tag );
+                    txt.Text = az.ToString();
                 }
             }
         }
