@@ -188,6 +188,7 @@ namespace JalviRio.ZalveRex.Rotator
             if (ShowOnly!=null)
             {
                 this.Secondary.RefreshTabs();
+                foreach (RotatorItem item in rotatorTabs.Items) item.Page.RotatorDial?.Close();
             }
             else
             {
@@ -212,7 +213,14 @@ namespace JalviRio.ZalveRex.Rotator
                     e.Cancel = true;
             }
             if (!e.Cancel)
+            {
                 ActiveForms.Remove(this);
+                // The device outlives this window, so its handlers are taken off.
+                this.CurrentDevice.OnDataReceived -= this.Device_OnDataReceived;
+                this.CurrentDevice.OnConnectionError -= this.Device_OnConnectionError;
+                this.CurrentDevice.OnUpgrade -= this.Device_OnUpgrade;
+                this.CurrentDevice.OnConfigurationUpdate -= Device_OnConfigurationUpdate;
+            }
         }
         private void Button_Minimize(object sender, RoutedEventArgs e)
         {
