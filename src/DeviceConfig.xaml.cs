@@ -112,10 +112,10 @@ namespace JalviRio.ZalveRex.Rotator
                     tip.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
                     tip.StaysOpen = false;
 
-                    if( (ccw < 0 || ccw > 359 || cw < 0 || cw > 359) ) {
+                    if( (ccw < 0 || ccw > 359 || cw < 0 || cw > 359 || ccw == cw) ) {
                         txtLimitCCW.ToolTip = tip;
                         tip.PlacementTarget = txtLimitCCW;
-                        tip.Content = "Limits values must be between 0 and 359 degrees!";
+                        tip.Content = "Limits values must differ and be between 0 and 359 degrees!";
                     }
                     else if( offset < -BORDER || offset > BORDER ) {
                         txtOffset.ToolTip = tip;
