@@ -97,9 +97,9 @@ namespace JalviRio.ZalveRex.Rotator.Controls
                 return;
             if(Rotator.CanRotate(azimuth))
             {
-                // Going through 0 first makes a repeated azimuth still raise ValueChanged and
-                // restart the dial's countdown.
-                Page.RotatorDial.mainMarker.Value = 0;
+                // Going through another value first makes a repeated azimuth still raise
+                // ValueChanged and restart the dial's countdown.
+                Page.RotatorDial.mainMarker.Value = azimuth == 0 ? 1 : 0;
                 Page.RotatorDial.mainMarker.Value = azimuth;
             }
             else
