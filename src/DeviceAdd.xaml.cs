@@ -53,6 +53,7 @@ namespace JalviRio.ZalveRex.Rotator
                 DataContext = null;
                 DataContext = Device;
             }
+            dlg.Dispose();
         }
     }
 }
