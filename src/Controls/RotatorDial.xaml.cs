@@ -218,10 +218,10 @@ namespace JalviRio.ZalveRex.Rotator.Controls
         /// </summary>
         private void SetTarget(double angle)
         {
-            var top = 180 * (Math.Cos(((angle - 90) * Math.PI / 180))) + 185;
-            var left = 180 * (Math.Sin(((angle - 90) * Math.PI / 180))) + 185;
-            Canvas.SetTop(targetMarker, left);
-            Canvas.SetLeft(targetMarker, top);
+            var left = 180 * (Math.Cos(((angle - 90) * Math.PI / 180))) + 185;
+            var top = 180 * (Math.Sin(((angle - 90) * Math.PI / 180))) + 185;
+            Canvas.SetTop(targetMarker, top);
+            Canvas.SetLeft(targetMarker, left);
         }
 
 
