@@ -250,20 +250,20 @@ namespace JalviRio.ZalveRex.Rotator
                 var page = CurrentRotator.Page;
 
                 // The taskbar thumbnail is clipped to the dial area, with 56 pixels at the bottom
-                // of the page left out. For a page 400 wide and 356 high, width is 300 and height
-                // is 400, so left becomes 50. For a page 250 wide, width is 300, so right becomes
+                // of the page left out. For a page 400 wide and 356 high, height is 300 and width
+                // is 400, so left becomes 50. For a page 250 wide, height is 300, so bottom becomes
                 // 50 and is added to the bottom margin.
                 var topPos = page.TranslatePoint(new Point(0, 0), this);
 
-                int left = 0, right = 0;
-                int width = (int)(page.ActualHeight - 56);
-                int height = (int)page.ActualWidth;
+                int left = 0, bottom = 0;
+                int height = (int)(page.ActualHeight - 56);
+                int width = (int)page.ActualWidth;
 
-                if (height < width)
-                    right = width - height;
+                if (width < height)
+                    bottom = height - width;
                 else
-                    left = (height - width) / 2;
-                Thickness margins = new Thickness(topPos.X+left, topPos.Y, (this.ActualWidth - page.ActualWidth - topPos.X + left), (this.ActualHeight - page.ActualHeight - topPos.Y) + 56 + right);
+                    left = (width - height) / 2;
+                Thickness margins = new Thickness(topPos.X+left, topPos.Y, (this.ActualWidth - page.ActualWidth - topPos.X + left), (this.ActualHeight - page.ActualHeight - topPos.Y) + 56 + bottom);
                 TaskbarItemInfo.ThumbnailClipMargin = margins;
                 foreach (var rTab in rotatorTabs.Items)
                     ((RotatorItem)rTab).SetMode(this.ActualWidth < 262 && rotatorTabs.Items.Count > 1);
