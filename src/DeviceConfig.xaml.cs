@@ -83,17 +83,17 @@ namespace JalviRio.ZalveRex.Rotator
                 // Both limits must be 0..359 and differ, and the offset must lie within ±180. A
                 // non-numeric field throws and is ignored, so the dialog stays open.
                 if( (ccw >= 0 && ccw < 360) && (cw >= 0 && cw < 360) && (ccw != cw) && (offset >= -BORDER && offset <= BORDER ) ) {
-                    bool bfour = cmbPositions.SelectedIndex == 1;
+                    bool eightPoints = cmbPositions.SelectedIndex == 1;
                     // Layout: [0] active flag, [1] point count, then one value per used box in
                     // grid order.
-                    this.Corrections = new int[2 + (bfour ? 8 : 4)];
+                    this.Corrections = new int[2 + (eightPoints ? 8 : 4)];
                     this.Corrections[0] = chkActive.IsChecked.Value ? 1 : 0;
-                    this.Corrections[1] = bfour ? 8 : 4;
+                    this.Corrections[1] = eightPoints ? 8 : 4;
                     int index = 2;
                     foreach( TextBox txt in this.correctionGrid.Children.OfType<TextBox>() ) {
                         int az = int.Parse( (string)txt.Tag );
-                        if( bfour ||
-                            (!bfour && txt.Name.EndsWith( "4" ) ) ) {
+                        if( eightPoints ||
+                            (!eightPoints && txt.Name.EndsWith( "4" ) ) ) {
                             int b = az;
                             if( !int.TryParse( txt.Text, out b ) ) b = az;
                             b -= az;
