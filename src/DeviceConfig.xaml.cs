@@ -94,7 +94,7 @@ namespace JalviRio.ZalveRex.Rotator
                         int az = int.Parse( (string)txt.Tag );
                         if( eightPoints ||
                             (!eightPoints && txt.Name.EndsWith( "4" ) ) ) {
-                            int b = az;
+                            int b;
                             if( !int.TryParse( txt.Text, out b ) ) b = az;
                             b -= az;
 
@@ -139,7 +139,7 @@ namespace JalviRio.ZalveRex.Rotator
         {
             TextBox txt = (TextBox)sender;
             int az = int.Parse( (string)txt.Tag );
-            int newaz = az;
+            int newaz;
             if( !int.TryParse( txt.Text, out newaz ) ) newaz = az;
 
             // Around north, values above 180 or below 0 are measured from 360. Typing -10 becomes
