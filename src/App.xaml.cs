@@ -18,7 +18,7 @@ namespace JalviRio.ZalveRex.Rotator
     {
         #region "Properties"
         #region "Static"
-        internal static Mutex M { get; set; }
+        internal static Mutex InstanceMutex { get; set; }
         internal static string IPAddress { get; set; }
         /// <summary>
         /// The value is stored as text and defaults to true when it is missing. bool.Parse throws
@@ -37,8 +37,8 @@ namespace JalviRio.ZalveRex.Rotator
         {
             // OpenExisting succeeds only when the named mutex already exists; otherwise a new one
             // is created and owned. Startup continues in both cases.
-            try { M = Mutex.OpenExisting("RotatorGeniusDesktop"); }
-            catch { M = new Mutex(true, "RotatorGeniusDesktop"); }
+            try { InstanceMutex = Mutex.OpenExisting("RotatorGeniusDesktop"); }
+            catch { InstanceMutex = new Mutex(true, "RotatorGeniusDesktop"); }
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 

@@ -45,7 +45,7 @@ namespace JalviRio.ZalveRex.Rotator
 			{
 				// A zero timeout means the WaitOne test never blocks the UI thread; auto-connect
 				// also needs a matching address and the option turned on.
-				if (!String.IsNullOrEmpty(App.IPAddress) && d.Address == App.IPAddress && App.AutoConnect && App.M.WaitOne(0, false))
+				if (!String.IsNullOrEmpty(App.IPAddress) && d.Address == App.IPAddress && App.AutoConnect && App.InstanceMutex.WaitOne(0, false))
 				{
 					this.listBox1.SelectedItem = d;
 					this.btnConnect.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
